@@ -1,0 +1,7 @@
+namespace External_Domain_Extractor
+{
+    public enum CrawlType
+    {
+        DomainCrawl
+    }
+}
