@@ -9,7 +9,7 @@ namespace External_Domain_Extractor
         /// Crawls each website named on the command line in turn, then prints what was found.
         /// Ctrl+C cancels the crawl; the results so far still print.
         /// </summary>
-        static void Main(string[] args)
+        internal static void Main(string[] args)
         {
             if (args.Length == 0)
             {
