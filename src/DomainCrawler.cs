@@ -43,8 +43,8 @@ namespace External_Domain_Extractor
 
                 List<System.Threading.Tasks.Task> tasks = new List<System.Threading.Tasks.Task>();
                 List<URLsToCheckObject> URLsToCheck = new List<URLsToCheckObject>();
-                // The seed URL is not added to URlsWeKnownAbout, so a link back to it is queued
-                // again.
+                // The seed URL is known from the start, so a link back to it is not queued again.
+                URlsWeKnownAbout.Add(uriWebToCrawl.AbsoluteUri);
                 URLsToCheck.Add(new URLsToCheckObject { URLAddress = DomainToCrawl, Host = host });
 
                 for (int i = 0; i < Properties.Settings.Default.ConcurrentThreadsPerWebsiteCrawl; i++)
@@ -113,6 +113,7 @@ namespace External_Domain_Extractor
                             URLCheckResultObject URLCheckResultObject = await checker.PerformCheckOnURL(URLToCheck);
 
 
+                            lock (CrawlingDetailsObject)
                             if (URLCheckResultObject.CrawlerBlocked)
                             {
                                 // Consecutive blocked responses count up, and any unblocked
@@ -131,8 +132,9 @@ namespace External_Domain_Extractor
                             {
                                 foreach (LinkObject link in URLCheckResultObject.NewListOFURLSToCheck)
                                 {
-                                    // Contains followed by Add is not atomic, so two workers can
-                                    // both queue the same URL.
+                                    // Contains and Add are done under one lock, so two workers
+                                    // cannot both queue the same URL.
+                                    lock (URlsWeKnownAbout)
                                     if (!URlsWeKnownAbout.Contains(link.destinationURL))
                                     {
                                         URlsWeKnownAbout.Add(link.destinationURL);
@@ -150,11 +152,9 @@ namespace External_Domain_Extractor
                                         {
                                             lock (UrlsToProcessLockObject)
                                             {
-                                                // URLsToCheck is locked here only through
-                                                // UrlsToProcessLockObject, while workers dequeue
-                                                // under lock (URLsToCheck).
                                                 if (UrlsToProcess <= Properties.Settings.Default.CrawlerLimitPagesToCrawlCount)
                                                 {
+                                                    lock (URLsToCheck)
                                                     URLsToCheck.Add(new URLsToCheckObject { URLAddress = link.destinationURL, Host = host });
                                                 }
                                             }
@@ -231,6 +231,7 @@ namespace External_Domain_Extractor
 
                             // BlockManaged makes sure a blocked website is counted in
                             // WebsitesBlockingCrawls only once.
+                            lock (CrawlingDetailsObject)
                             if (BlockCounter >= Properties.Settings.Default.CrawlerBlockThreshold && BlockManaged == false)
                             {
                                 lock (CrawlingDetailsObject)
@@ -302,7 +303,7 @@ namespace External_Domain_Extractor
             }
             catch (Exception exception)
             {
-                
+                Logger.AddToActivityLog("Crawl of " + DomainToCrawl + " failed: " + exception.Message, CrawlingDetailsObject.CrawlType);
            }
         }
 
