@@ -46,7 +46,7 @@ namespace External_Domain_Extractor
                         };
 
                         if (linkUri.Host == URLToCheck.Host)
-                            result.NewListOFURLSToCheck.Add(link);
+                            result.NewListOfURLsToCheck.Add(link);
                         else
                             result.ListOfExternalDomainsFromURL.Add(link);
                     }

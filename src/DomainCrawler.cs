@@ -14,7 +14,7 @@ namespace External_Domain_Extractor
         {
             try
             {
-                System.Collections.Concurrent.ConcurrentBag<string> URlsWeKnownAbout = new System.Collections.Concurrent.ConcurrentBag<string>();
+                System.Collections.Concurrent.ConcurrentBag<string> URLsWeKnowAbout = new System.Collections.Concurrent.ConcurrentBag<string>();
 
                 if (!DomainToCrawl.ToLower().StartsWith("http://") && !DomainToCrawl.ToLower().StartsWith("https://"))
                 {
@@ -44,7 +44,7 @@ namespace External_Domain_Extractor
                 List<System.Threading.Tasks.Task> tasks = new List<System.Threading.Tasks.Task>();
                 List<URLsToCheckObject> URLsToCheck = new List<URLsToCheckObject>();
                 // The seed URL is known from the start, so a link back to it is not queued again.
-                URlsWeKnownAbout.Add(uriWebToCrawl.AbsoluteUri);
+                URLsWeKnowAbout.Add(uriWebToCrawl.AbsoluteUri);
                 URLsToCheck.Add(new URLsToCheckObject { URLAddress = DomainToCrawl, Host = host });
 
                 for (int i = 0; i < Properties.Settings.Default.ConcurrentThreadsPerWebsiteCrawl; i++)
@@ -128,16 +128,16 @@ namespace External_Domain_Extractor
 
 
 
-                            if (URLCheckResultObject.NewListOFURLSToCheck != null)
+                            if (URLCheckResultObject.NewListOfURLsToCheck != null)
                             {
-                                foreach (LinkObject link in URLCheckResultObject.NewListOFURLSToCheck)
+                                foreach (LinkObject link in URLCheckResultObject.NewListOfURLsToCheck)
                                 {
                                     // Contains and Add are done under one lock, so two workers
                                     // cannot both queue the same URL.
-                                    lock (URlsWeKnownAbout)
-                                    if (!URlsWeKnownAbout.Contains(link.destinationURL))
+                                    lock (URLsWeKnowAbout)
+                                    if (!URLsWeKnowAbout.Contains(link.destinationURL))
                                     {
-                                        URlsWeKnownAbout.Add(link.destinationURL);
+                                        URLsWeKnowAbout.Add(link.destinationURL);
 
                                         lock (UrlsToProcessLockObject)
                                         {

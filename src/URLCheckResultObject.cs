@@ -5,7 +5,7 @@ namespace External_Domain_Extractor
     public class URLCheckResultObject
     {
         public bool CrawlerBlocked;
-        public List<LinkObject> NewListOFURLSToCheck = new List<LinkObject>();
+        public List<LinkObject> NewListOfURLsToCheck = new List<LinkObject>();
         public List<LinkObject> ListOfExternalDomainsFromURL = new List<LinkObject>();
     }
 }
