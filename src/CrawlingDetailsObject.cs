@@ -6,9 +6,9 @@ namespace External_Domain_Extractor
     {
         public CrawlType CrawlType;
         public int PagesCrawled;
-        public int ExpiredDomainsFound;
+        public int ExternalDomainsFound;
         public int WebsitesBlockingCrawls;
-        public int WebsiteCrawled;
-        public List<ExternalDomain> ExpiredDomainsToAddToDataGrid = new List<ExternalDomain>();
+        public int WebsitesCrawled;
+        public List<ExternalDomain> ExternalDomainsToAddToDataGrid = new List<ExternalDomain>();
     }
 }

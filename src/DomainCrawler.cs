@@ -197,7 +197,7 @@ namespace External_Domain_Extractor
                                                 continue;
 
                                             CrawlingDataObject.ExternalWebsitesWeHaveChecked.Add(domainname);
-                                            CrawlingDetailsObject.ExpiredDomainsToAddToDataGrid.Add(new ExternalDomain { DomainName = domainname });
+                                            CrawlingDetailsObject.ExternalDomainsToAddToDataGrid.Add(new ExternalDomain { DomainName = domainname });
                                             try
                                             {
                                                 // Results file write failures are ignored so that
@@ -211,7 +211,7 @@ namespace External_Domain_Extractor
                                         }
                                         else
                                         {
-                                            CrawlingDetailsObject.ExpiredDomainsToAddToDataGrid.Add(new ExternalDomain { DomainName = domainname, URL = URLToCheck.URLAddress, FullLink = link.destinationURL, AnchorText = link.anchorText });
+                                            CrawlingDetailsObject.ExternalDomainsToAddToDataGrid.Add(new ExternalDomain { DomainName = domainname, URL = URLToCheck.URLAddress, FullLink = link.destinationURL, AnchorText = link.anchorText });
 
                                             try
                                             {
@@ -223,7 +223,7 @@ namespace External_Domain_Extractor
 
                                             }
                                         }
-                                        CrawlingDetailsObject.ExpiredDomainsFound += 1;
+                                        CrawlingDetailsObject.ExternalDomainsFound += 1;
                                     }
                                 }
                             }
@@ -296,7 +296,7 @@ namespace External_Domain_Extractor
                 lock (CrawlingDetailsObject)
                 {
                     // Counted once this method's crawl ends, whatever the reason it stopped.
-                    CrawlingDetailsObject.WebsiteCrawled += 1;
+                    CrawlingDetailsObject.WebsitesCrawled += 1;
                 }
 
 

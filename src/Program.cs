@@ -38,7 +38,7 @@ namespace External_Domain_Extractor
             // Workers still finishing a check may add to the results, so they are read under lock.
             lock (CrawlingDetailsObject)
             {
-                foreach (ExternalDomain externalDomain in CrawlingDetailsObject.ExpiredDomainsToAddToDataGrid)
+                foreach (ExternalDomain externalDomain in CrawlingDetailsObject.ExternalDomainsToAddToDataGrid)
                 {
                     if (Properties.Settings.Default.DomainsOnly)
                         Console.WriteLine(externalDomain.DomainName);
@@ -46,8 +46,8 @@ namespace External_Domain_Extractor
                         Console.WriteLine(string.Join("\t", externalDomain.DomainName, externalDomain.URL, externalDomain.FullLink, externalDomain.AnchorText));
                 }
 
-                Console.WriteLine("Websites crawled: " + CrawlingDetailsObject.WebsiteCrawled + ", pages crawled: " + CrawlingDetailsObject.PagesCrawled
-                    + ", external domains found: " + CrawlingDetailsObject.ExpiredDomainsFound + ", websites blocking crawls: " + CrawlingDetailsObject.WebsitesBlockingCrawls);
+                Console.WriteLine("Websites crawled: " + CrawlingDetailsObject.WebsitesCrawled + ", pages crawled: " + CrawlingDetailsObject.PagesCrawled
+                    + ", external domains found: " + CrawlingDetailsObject.ExternalDomainsFound + ", websites blocking crawls: " + CrawlingDetailsObject.WebsitesBlockingCrawls);
             }
         }
     }

@@ -83,8 +83,8 @@ namespace External_Domain_Extractor.Tests
 
             string home = "http://" + site.Address, inner = home + "/inner.html";
             Assert.Equal(new[] { ("ext.test", home, "http://ext.test/x", "Ext & co"), ("ext.test", inner, "http://ext.test/y", "Again") },
-                details.ExpiredDomainsToAddToDataGrid.Select(d => (d.DomainName, d.URL, d.FullLink, d.AnchorText)).OrderBy(d => d.FullLink));
-            Assert.Equal((2, 2, 1), (details.PagesCrawled, details.ExpiredDomainsFound, details.WebsiteCrawled));
+                details.ExternalDomainsToAddToDataGrid.Select(d => (d.DomainName, d.URL, d.FullLink, d.AnchorText)).OrderBy(d => d.FullLink));
+            Assert.Equal((2, 2, 1), (details.PagesCrawled, details.ExternalDomainsFound, details.WebsitesCrawled));
             Assert.Equal(new[] { "ext.test," + home + ",,http://ext.test/x", "ext.test," + inner + ",,http://ext.test/y" },
                 File.ReadAllLines("results.txt").OrderBy(l => l.Length));
         }
@@ -98,8 +98,8 @@ namespace External_Domain_Extractor.Tests
             var first = Crawl(site.Address, data);
             var second = Crawl(site.Address, data);
 
-            Assert.Equal(new[] { "ext.test", "other.test" }, first.ExpiredDomainsToAddToDataGrid.Select(d => d.DomainName).OrderBy(d => d));
-            Assert.Empty(second.ExpiredDomainsToAddToDataGrid);
+            Assert.Equal(new[] { "ext.test", "other.test" }, first.ExternalDomainsToAddToDataGrid.Select(d => d.DomainName).OrderBy(d => d));
+            Assert.Empty(second.ExternalDomainsToAddToDataGrid);
         }
 
         [Fact]
@@ -142,7 +142,7 @@ namespace External_Domain_Extractor.Tests
 
             var details = Crawl(site.Address, token: new CancellationTokenSource(500).Token);
 
-            Assert.Equal(1, details.WebsiteCrawled);
+            Assert.Equal(1, details.WebsitesCrawled);
         }
 
         [Fact]
@@ -151,8 +151,8 @@ namespace External_Domain_Extractor.Tests
             var unreachable = Crawl("127.0.0.1:" + TestSite.FreePort());
             var empty = Crawl("");
 
-            Assert.Equal((1, 1, 0), (unreachable.WebsiteCrawled, unreachable.PagesCrawled, unreachable.ExpiredDomainsToAddToDataGrid.Count));
-            Assert.Equal((0, 0), (empty.PagesCrawled, empty.ExpiredDomainsToAddToDataGrid.Count));
+            Assert.Equal((1, 1, 0), (unreachable.WebsitesCrawled, unreachable.PagesCrawled, unreachable.ExternalDomainsToAddToDataGrid.Count));
+            Assert.Equal((0, 0), (empty.PagesCrawled, empty.ExternalDomainsToAddToDataGrid.Count));
         }
 
         [Fact]
