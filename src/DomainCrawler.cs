@@ -181,9 +181,7 @@ namespace External_Domain_Extractor
                                 {
                                     // The host is taken from the link, so two links to the same
                                     // domain with different paths give one domain name.
-                                    Uri urlref = new Uri(link.destinationURL);
-
-                                    string domainname = urlref.Host;
+                                    string domainname = new Uri(link.destinationURL).Host;
 
                                     lock (CrawlingDetailsObject)
                                     {
@@ -205,7 +203,7 @@ namespace External_Domain_Extractor
                                                 if (Properties.Settings.Default.RememberWriteResultsIntoResultsTxtfile)
                                                     System.IO.File.AppendAllText("results.txt", domainname + Environment.NewLine);
                                             }
-                                            catch (Exception ex)
+                                            catch (Exception)
                                             {
                                             }
                                         }
@@ -218,7 +216,7 @@ namespace External_Domain_Extractor
                                                 if (Properties.Settings.Default.RememberWriteResultsIntoResultsTxtfile)
                                                     System.IO.File.AppendAllText("results.txt", domainname + "," + URLToCheck.URLAddress + ",," + link.destinationURL + Environment.NewLine);
                                             }
-                                            catch (Exception ex)
+                                            catch (Exception)
                                             {
 
                                             }
